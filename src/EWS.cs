@@ -134,12 +134,12 @@ namespace GARTEVIO.Exchange
                 if (contact.PhoneNumbers.Contains(PhoneNumberKey.BusinessFax))
                 {
                     ewsContact.Address = contact.PhoneNumbers[PhoneNumberKey.BusinessFax];
-                    ewsContact.AddressType = AddressType.email.ToString();
+                    ewsContact.AddressType = AddressType.fax.ToString();
                     ewsContact.CompanyName = contact.CompanyName;
                     ewsContact.DisplayName = contact.DisplayName;
-                    // The change key is renewed each time the item is edited, so this value
-                    // matches only the current version of the contact.
-                    ewsContact.AddressID = ((Microsoft.Exchange.WebServices.Data.Item)contact).Id.ChangeKey;
+                    // The unique id stays the same when the item is edited, so this value keeps
+                    // naming the same contact.
+                    ewsContact.AddressID = ((Microsoft.Exchange.WebServices.Data.Item)contact).Id.UniqueId;
                     Microsoft.Exchange.WebServices.Data.EmailAddress email = new EmailAddress();
                     if (contact.EmailAddresses.TryGetValue(EmailAddressKey.EmailAddress1,out email))
                     {
