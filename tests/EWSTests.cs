@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Xunit;
@@ -64,6 +65,15 @@ namespace GARTEVIO.Exchange.Tests
         public void EmptyOrUnknownPublicFolderGivesEmptyList(string folderName)
         {
             Assert.Empty(Connected().GetPublicContacts(folderName, true));
+        }
+
+        [Fact]
+        public void ConnectByAutodiscoverAcceptsOnlyAnHttpsRedirect()
+        {
+            EWS ews = new EWS("example.com", "EXAMPLE", "fax", "secret");
+            ews.Connect("example.com", "zhang.wei@example.com");
+            Assert.Equal(new[] { "Anna Berg", "Maria Lopez", "Zhang Wei" }, Names(ews.GetContacts(true)));
+            Assert.Throws<InvalidOperationException>(() => ews.Connect("example.net", "fax@example.net"));
         }
     }
 }

@@ -25,9 +25,20 @@ namespace Microsoft.Exchange.WebServices.Data
 
         public Uri Url { get; set; }
 
+        /// <summary>
+        /// Sets Url to the mailbox's EWS URL once the callback accepts the redirect that the
+        /// Autodiscover entry of the address's domain gives.
+        /// </summary>
         public void AutodiscoverUrl(string emailAddress, AutodiscoverRedirectionUrlValidationCallback validateRedirectionUrlCallback)
         {
-            throw new NotSupportedException("EWS stand-in: Autodiscover is not served.");
+            XElement mailbox = Mailbox();
+            string domain = emailAddress.Substring(emailAddress.IndexOf('@') + 1);
+            XElement entry = mailbox.Elements("Autodiscover").FirstOrDefault(e => (string)e.Attribute("Domain") == domain);
+            if (entry == null || !validateRedirectionUrlCallback((string)entry.Attribute("RedirectUrl")))
+            {
+                throw new InvalidOperationException("EWS stand-in: the Autodiscover service for " + domain + " could not be located.");
+            }
+            Url = new Uri((string)mailbox.Attribute("EwsUrl"));
         }
 
         internal static XElement Mailbox()
