@@ -205,12 +205,12 @@ namespace GARTEVIO.Exchange
             set { _notifyAddress = value; }
         }
 
-        private string _guid = string.Empty;
+        private string _addressID = string.Empty;
 
         public string AddressID
         {
-            get { return _guid; }
-            set { _guid = value; }
+            get { return _addressID; }
+            set { _addressID = value; }
         }
 
     }
