@@ -84,7 +84,7 @@ namespace GARTEVIO.Exchange
                 foreach (var item in findResults)
                 {
                     EWSContact ewsContact = new EWSContact();
-                    Microsoft.Exchange.WebServices.Data.Contact contact = item as Contact;
+                    Contact contact = item as Contact;
                     // Contacts without a business fax number are left out of the result.
                     if (contact.PhoneNumbers.Contains(PhoneNumberKey.BusinessFax))
                     {
@@ -92,7 +92,7 @@ namespace GARTEVIO.Exchange
                         ewsContact.AddressType = AddressType.fax.ToString();
                         ewsContact.CompanyName = contact.CompanyName;
                         ewsContact.DisplayName = contact.DisplayName;
-                        Microsoft.Exchange.WebServices.Data.EmailAddress email = new EmailAddress();
+                        EmailAddress email;
                         // NotifyAddress stays empty when the contact has no first e-mail entry.
                         if (contact.EmailAddresses.TryGetValue(EmailAddressKey.EmailAddress1, out email))
                         {
@@ -125,7 +125,7 @@ namespace GARTEVIO.Exchange
             {
                 // Contact groups sit in the contacts folder but are not Contact items, so they are
                 // skipped.
-                if (item.GetType().Equals((typeof(ContactGroup))))
+                if (item.GetType().Equals(typeof(ContactGroup)))
                 {
                     continue;
                 }
@@ -139,8 +139,8 @@ namespace GARTEVIO.Exchange
                     ewsContact.DisplayName = contact.DisplayName;
                     // The unique id stays the same when the item is edited, so this value keeps
                     // naming the same contact.
-                    ewsContact.AddressID = ((Microsoft.Exchange.WebServices.Data.Item)contact).Id.UniqueId;
-                    Microsoft.Exchange.WebServices.Data.EmailAddress email = new EmailAddress();
+                    ewsContact.AddressID = contact.Id.UniqueId;
+                    EmailAddress email;
                     if (contact.EmailAddresses.TryGetValue(EmailAddressKey.EmailAddress1,out email))
                     {
                         ewsContact.NotifyAddress = email.Address;
